@@ -422,12 +422,12 @@ namespace SelsaLin
             {
                 return;
             }
-            // The first paint that happens with a real size assigns Text, which splits the text
-            // against the actual width and resets the scroll.
+            // The first paint that happens with a real size re-assigns the current Text, which
+            // splits the text against the actual width and resets the scroll.
             if (bFirst)
             {
                 bFirst = false;
-                Text = "";
+                Text = text;
             }
 
             // Each picture's flag is cleared here and set again only if the picture is drawn in

@@ -1,26 +1,94 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Xunit;
 
 namespace SelsaLin.Tests
 {
 	public class ChatWindowTests
 	{
+		static EChatWindow Chat(string text)
+		{
+			return UI.Add(UI.Do(() => new EChatWindow { Width = 300, Height = 200, Text = text }));
+		}
+
+		static List<TextStlitter.StringList> Lines(EChatWindow w)
+		{
+			return (List<TextStlitter.StringList>)UI.Field(w, "sl");
+		}
+
 		[Fact]
 		public void PictureTagAnimatesThroughTheWindowTimer()
 		{
-			var w = UI.Do(() =>
+			var w = Chat("");
+			UI.Do(() =>
 			{
-				var c = new EChatWindow { Width = 300, Height = 200 };
-				c.imL.Add(new EGif(Image.FromFile(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "two-frame.gif"))));
-				c.Text = "picture <000> here";
-				return c;
+				w.imL.Add(new EGif(Image.FromFile(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "two-frame.gif"))));
+				w.Text = "picture <000> here";
 			});
-			UI.Add(w);
 			Image first = UI.Do(() => w.imL[0].ActBmp);
 			Assert.True(UI.Wait(() => w.imL[0].ActBmp != first, 3000));
 			Assert.Empty(UI.Errors);
 			UI.Do(() => w.Dispose());
+		}
+
+		[Fact]
+		public void TagsTakeNoTextSpaceAndPictureSetsLineHeight()
+		{
+			const string text = "red <clr 255 000 000>bold<b> and <000> picture";
+			var w = Chat("");
+			UI.Do(() => { w.imL.Add(new EGif(new Bitmap(30, 40))); w.Text = text; });
+			var items = Lines(w).SelectMany(l => l.strL).ToList();
+			var tags = items.Where(i => i.tag && i.s != "<000>").ToList();
+			Assert.Equal(2, tags.Count);
+			foreach (var t in tags)
+			{
+				Assert.Equal(0, t.w);
+				Assert.Equal(t.x, items[items.IndexOf(t) + 1].x);
+			}
+			var pic = Lines(w).Single(l => l.strL.Any(i => i.s == "<000>"));
+			Assert.Equal(45, pic.h + pic.shH);
+			Assert.Equal(text, UI.Do(() => w.Text));
+			UI.Do(() => w.Dispose());
+		}
+
+		[Fact]
+		public void TextSetBeforeTheSizeSurvivesTheFirstDraw()
+		{
+			var w = UI.Do(() => new EChatWindow { Text = "early text" });
+			UI.Add(w);
+			UI.Do(() => w.Size = new Size(200, 100));
+			Assert.Equal("early text", UI.Do(() => w.Text));
+			Assert.Equal("early text", Lines(w).Single().strL.Single().s);
+			UI.Do(() => w.Dispose());
+		}
+
+		[Fact]
+		public void LongTextBringsScrollBarAndBottomKeepsNewestLineInView()
+		{
+			var w = Chat(string.Concat(Enumerable.Repeat("line\r\n", 30)));
+			Assert.True((bool)UI.Field(w, "bScroll"));
+			UI.Do(() => { w.ScrollAlwaysInBottom = true; w.AddText("newest"); });
+			var last = Lines(w).Last();
+			int pos = (int)UI.Field(w, "scrPos");
+			Assert.Equal("newest", last.strL.Single().s);
+			Assert.True(last.y - pos >= 0 && last.y + last.h - pos <= 200);
+			Assert.Equal(pos, (int)UI.Field(w, "scrMax"));
+			UI.Do(() => w.Dispose());
+		}
+
+		[Fact]
+		public void SplTextWrapsAtWidthAndBreaksAtCrLf()
+		{
+			var sl = new List<TextStlitter.StringList>();
+			var font = new Font("Arial", 10);
+			TextStlitter.SplText(sl, string.Concat(Enumerable.Repeat("word ", 40)) + "\r\nnext", 100, font, s => new Size(-1, -1));
+			Assert.True(sl.Count > 3);
+			Assert.All(sl, l => Assert.True(TextRenderer.MeasureText(l.strL.Single().s.TrimEnd(), font, Size.Empty, TextFormatFlags.NoPadding).Width <= 100));
+			Assert.Equal("next", sl.Last().strL.Single().s);
+			Assert.Equal(sl[sl.Count - 2].y + sl[sl.Count - 2].h, sl.Last().y);
 		}
 	}
 }
