@@ -386,7 +386,7 @@ public class PHPService : System.ComponentModel.Component
 		tmr.Stop();
 		try
 		{
-			if (th != null && th.ThreadState == System.Threading.ThreadState.Running)
+			if (th != null && th.IsAlive)
 			{
 				if (DateTime.Now >= dtTimeOut)
 				{
@@ -838,7 +838,7 @@ public class PHPService : System.ComponentModel.Component
 	{
 		if (th != null)
 		{
-			if (th.ThreadState == System.Threading.ThreadState.Running)
+			if (th.IsAlive)
 			{
 				th.Abort();
 			}

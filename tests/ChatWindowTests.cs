@@ -14,6 +14,15 @@ namespace SelsaLin.Tests
 			return UI.Add(UI.Do(() => new EChatWindow { Width = 300, Height = 200, Text = text }));
 		}
 
+		/// <summary>
+		/// Disposes the window and its timer, which the window leaves running; the windows share
+		/// one clock, so a leftover timer would take the elapsed time from the next window.
+		/// </summary>
+		static void Close(EChatWindow w)
+		{
+			UI.Do(() => { ((Timer)UI.Field(w, "tmr")).Dispose(); w.Dispose(); });
+		}
+
 		static List<TextStlitter.StringList> Lines(EChatWindow w)
 		{
 			return (List<TextStlitter.StringList>)UI.Field(w, "sl");
@@ -31,7 +40,7 @@ namespace SelsaLin.Tests
 			Image first = UI.Do(() => w.imL[0].ActBmp);
 			Assert.True(UI.Wait(() => w.imL[0].ActBmp != first, 3000));
 			Assert.Empty(UI.Errors);
-			UI.Do(() => w.Dispose());
+			Close(w);
 		}
 
 		[Fact]
@@ -51,7 +60,7 @@ namespace SelsaLin.Tests
 			var pic = Lines(w).Single(l => l.strL.Any(i => i.s == "<000>"));
 			Assert.Equal(45, pic.h + pic.shH);
 			Assert.Equal(text, UI.Do(() => w.Text));
-			UI.Do(() => w.Dispose());
+			Close(w);
 		}
 
 		[Fact]
@@ -62,7 +71,7 @@ namespace SelsaLin.Tests
 			UI.Do(() => w.Size = new Size(200, 100));
 			Assert.Equal("early text", UI.Do(() => w.Text));
 			Assert.Equal("early text", Lines(w).Single().strL.Single().s);
-			UI.Do(() => w.Dispose());
+			Close(w);
 		}
 
 		[Fact]
@@ -76,7 +85,7 @@ namespace SelsaLin.Tests
 			Assert.Equal("newest", last.strL.Single().s);
 			Assert.True(last.y - pos >= 0 && last.y + last.h - pos <= 200);
 			Assert.Equal(pos, (int)UI.Field(w, "scrMax"));
-			UI.Do(() => w.Dispose());
+			Close(w);
 		}
 
 		[Fact]

@@ -109,9 +109,11 @@ namespace SelsaLin.Tests
 		}
 
 		/// <summary>Starts php-cli with the arguments and waits until port accepts connections.</summary>
-		public static Process Php(int port, params string[] args)
+		public static Process Php(int port, string db, params string[] args)
 		{
-			var p = Process.Start(new ProcessStartInfo("php", string.Join(" ", args)) { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
+			var si = new ProcessStartInfo("php", string.Join(" ", args)) { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true };
+			if (db != null) si.EnvironmentVariables["PHPSERVICE_DB"] = db;
+			var p = Process.Start(si);
 			p.BeginErrorReadLine(); p.BeginOutputReadLine();
 			for (int i = 0; i < 100; i++)
 			{
