@@ -189,10 +189,13 @@ namespace SelsaLin
 					}
 					return;
 				}
-				// A zero-byte read means the peer closed; no new read is started, so receiving
-				// stops without calling Disconnect.
+				// A zero-byte read means the peer closed; no new read is started and the client is
+				// disconnected as on a read error.
 				if (i == 0)
+				{
 					Log.WriteLog("Прием данных: !!!приняты данные длиной 0");
+					ctrl.Invoke(new DisconnectDelegate(Disconnect));
+				}
 				else
 				{
 					// recvBuffer is reused by the next BeginRead, so the received bytes are copied

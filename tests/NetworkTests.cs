@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace SelsaLin.Tests
+{
+	public class NetworkTests : IDisposable
+	{
+		Process echo;
+		List<byte[]> frames = new List<byte[]>();
+		bool offThread, disconnected;
+
+		ETcpClient Client(int port)
+		{
+			var c = new ETcpClient { ServerPort = port, ControlMainThread = UI.Form };
+			c.Recive += (s, e) => { offThread |= UI.Form.InvokeRequired; frames.Add(e.buf); };
+			c.DisconnectFromServer += s => { offThread |= UI.Form.InvokeRequired; disconnected = true; };
+			return c;
+		}
+
+		ETcpClient Echo()
+		{
+			int port = UI.FreePort();
+			echo = UI.Php(port, null, UI.Stubs("echo_server.php"), port.ToString());
+			var c = Client(port);
+			Assert.True(c.Connect());
+			return c;
+		}
+
+		public void Dispose()
+		{
+			if (echo != null && !echo.HasExited) echo.Kill();
+		}
+
+		[Fact]
+		public void ConnectWhereNothingListensFailsAndLogs()
+		{
+			var c = Client(UI.FreePort());
+			Assert.False(c.Connect());
+			Assert.False(c.IsConnect);
+			Assert.Contains(c.GetLog(), l => l.Contains("Не удалось подключиться"));
+		}
+
+		[Fact]
+		public void FramesComeBackOnTheFormThreadAndDisconnectIsRaised()
+		{
+			var c = Echo();
+			byte[] a = { 1, 2, 3 }, b = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
+			Assert.True(c.Send(a));
+			Assert.True(c.Send(b));
+			Assert.True(UI.Wait(() => frames.Count == 2));
+			Assert.Equal(a, frames[0]);
+			Assert.Equal(b, frames[1]);
+			UI.Do(() => c.Disconnect());
+			Assert.True(disconnected);
+			Assert.False(c.IsConnect);
+			Assert.False(offThread);
+			string log = string.Join("\n", c.GetLog());
+			Assert.Contains("Подключение к серверу: 127.0.0.1", log);
+			Assert.Contains("принята телеграмма длиной 300", log);
+			Assert.Contains("Отключение от сервера", log);
+		}
+
+		[Fact]
+		public void FrameLongerThanMaxPackSizeIsDropped()
+		{
+			int port = UI.FreePort();
+			echo = UI.Php(port, null, UI.Stubs("echo_server.php"), port.ToString());
+			var c = Client(port);
+			c.MaxPackSize = 16;
+			Assert.True(c.Connect());
+			Assert.True(c.Send(Enumerable.Repeat((byte)0xFF, 40).ToArray()));
+			Assert.True(UI.Wait(() => c.GetLog().Any(l => l.Contains("слишком большая длина телеграммы в буфере 40"))));
+			UI.Sleep(200);
+			Assert.Empty(frames);
+			UI.Do(() => c.Disconnect());
+		}
+
+		[Fact]
+		public void ServerClosingRaisesDisconnect()
+		{
+			var c = Echo();
+			echo.Kill();
+			Assert.True(UI.Wait(() => disconnected));
+			Assert.False(c.IsConnect);
+			Assert.False(offThread);
+		}
+
+		[Fact]
+		public void UdpDatagramsArriveOnTheFormThreadUntilStop()
+		{
+			int port;
+			using (var u = new UdpClient(0)) port = ((IPEndPoint)u.Client.LocalEndPoint).Port;
+			var got = new List<EUdpRecv.RecvEventArgs>();
+			var recv = new EUdpRecv { LocalPort = port, ControlMainThread = UI.Form };
+			recv.Recive += (s, e) => { offThread |= UI.Form.InvokeRequired; got.Add(e); };
+			Assert.True(UI.Do(() => recv.Start()));
+			var send = new EUdpSend { RemotePort = port };
+			Assert.Equal(3, send.SendData(new byte[] { 7, 8, 9 }));
+			Assert.True(UI.Wait(() => got.Count == 1));
+			Assert.Equal(new byte[] { 7, 8, 9 }, got[0].buf);
+			var from = (IPEndPoint)((UdpClient)UI.Field(send, "client")).Client.LocalEndPoint;
+			Assert.Equal(new IPEndPoint(IPAddress.Loopback, from.Port), got[0].sourcePoint);
+			Assert.False(offThread);
+			UI.Do(() => recv.Stop());
+			send.SendData(new byte[] { 1 });
+			UI.Sleep(300);
+			Assert.Single(got);
+		}
+	}
+}
