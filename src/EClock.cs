@@ -442,8 +442,8 @@ namespace SelsaLin
 			{
 				s-=360;
 			}
-			// Per degree: second hand 1/6 s, minute hand 10 s, hour hand 30 s (120 s per 1-minute
-			// step, 3600 s per 30).
+			// Per degree: second hand 1/6 s, minute hand 10 s, hour hand 120 s (3600 s per 30
+			// degrees).
 			if (hand == 0)
 			{
 				double mc = s/6*1000;
@@ -456,7 +456,7 @@ namespace SelsaLin
 			}
 			if (hand == 2)
 			{
-				double mc = s*30*1000;
+				double mc = s*120*1000;
 				dt = dt.AddMilliseconds(mc);
 			}
 		}

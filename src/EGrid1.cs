@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace SelsaLin
 {
-    class EGrid1 : System.Windows.Forms.Panel
+    public class EGrid1 : System.Windows.Forms.Panel
     {
 
         /// <summary>

@@ -48,10 +48,16 @@ namespace SelsaLin.Tests
 		public static T Do<T>(Func<T> f) { return (T)Form.Invoke(f); }
 		public static void Do(Action a) { Form.Invoke(a); }
 
-		/// <summary>Adds a control to the form, shows it and lets it paint.</summary>
+		/// <summary>Puts the control alone on the form, shows it and lets it paint.</summary>
 		public static T Add<T>(T c) where T : Control
 		{
-			Do(() => { Form.Controls.Add(c); c.Show(); Form.Refresh(); });
+			Do(() =>
+			{
+				while (Form.Controls.Count > 0) Form.Controls[0].Dispose();
+				Form.Controls.Add(c);
+				c.Show();
+				Form.Refresh();
+			});
 			Sleep(100);
 			return c;
 		}
