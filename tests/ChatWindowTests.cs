@@ -85,6 +85,11 @@ namespace SelsaLin.Tests
 			Assert.Equal("newest", last.strL.Single().s);
 			Assert.True(last.y - pos >= 0 && last.y + last.h - pos <= 200);
 			Assert.Equal(pos, (int)UI.Field(w, "scrMax"));
+			UI.Call(w, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 295, 2, 0));
+			Assert.Equal(0, (int)UI.Field(w, "scrPos"));
+			int h = last.h;
+			UI.Do(() => w.FontSize = 20);
+			Assert.True(Lines(w).Last().h > h);
 			Close(w);
 		}
 

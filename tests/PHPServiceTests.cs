@@ -112,11 +112,17 @@ namespace SelsaLin.Tests
 		}
 
 		[Fact]
-		public void MissingServiceGivesErrorConnect()
+		public void MissingOrFailingServiceGivesErrors()
 		{
 			UI.Do(() => svc.Dispose());
 			svc = Service("http://127.0.0.1:" + UI.FreePort() + "/");
 			Assert.Equal(PHPService.ErrorAnswer.ErrorConnect, Ask<PHPService.ErrEventArgs>(s => s.RequestData("&sql=select+1")).Answer);
+			// A database path that is a folder makes the service itself fail.
+			php.Kill();
+			int port = UI.FreePort();
+			php = UI.Php(port, Path.GetTempPath(), "-S", "127.0.0.1:" + port, UI.Stubs("phpservice.php"));
+			svc.Url = "http://127.0.0.1:" + port + "/";
+			Assert.Equal(PHPService.ErrorAnswer.ErrorServer, Ask<PHPService.ErrEventArgs>(s => s.RequestData("&sql=select+1")).Answer);
 		}
 	}
 }
