@@ -93,16 +93,21 @@ namespace SelsaLin.Tests
 			Assert.Equal(83, g.lbl[2, 0].Left);
 		}
 
+		/// <summary>An EListBox holding a, b and c, and the picture that takes its mouse input.</summary>
+		static EListBox List(out Control im)
+		{
+			var l = UI.Add(UI.Do(() => new EListBox()));
+			im = (Control)UI.Field(l, "im");
+			UI.Do(() => l.Refill(new[] { "a", "b", "c" }));
+			return l;
+		}
+
 		[Fact]
 		public void ListKeepsSelectionOnItsItem()
 		{
-			var l = UI.Add(UI.Do(() => new EListBox()));
-			UI.Do(() =>
-			{
-				l.Refill(new[] { "a", "b", "c" });
-				l.SelectedIndex = 1;
-				l.InsertBefor(0, "z", false);
-			});
+			Control im;
+			var l = List(out im);
+			UI.Do(() => { l.SelectedIndex = 1; l.InsertBefor(0, "z", false); });
 			Assert.Equal("b", l.Itm[l.SelectedIndex].Str);
 			UI.Do(() => l.RemoveAt(0));
 			Assert.Equal("b", l.Itm[l.SelectedIndex].Str);
@@ -115,11 +120,10 @@ namespace SelsaLin.Tests
 		[Fact]
 		public void ListClickSelectsAndTicksOneCheckWithoutMultCheck()
 		{
-			var l = UI.Add(UI.Do(() => new EListBox()));
-			var im = (Control)UI.Field(l, "im");
+			Control im;
+			var l = List(out im);
 			var changed = new List<int>();
 			l.CheckChanged += (s, i) => changed.Add(i);
-			UI.Do(() => l.Refill(new[] { "a", "b", "c" }));
 			Click(im, 40, 20);
 			Assert.Equal(1, l.SelectedIndex);
 			UI.Do(() => { l.CheckMode = true; l.MultCheck = false; });
@@ -133,11 +137,10 @@ namespace SelsaLin.Tests
 		[Fact]
 		public void ListDragMovesItem()
 		{
-			var l = UI.Add(UI.Do(() => new EListBox()));
-			var im = (Control)UI.Field(l, "im");
+			Control im;
+			var l = List(out im);
 			var moves = new List<string>();
 			l.MoveItem += (s, o, n) => moves.Add(o + ">" + n);
-			UI.Do(() => l.Refill(new[] { "a", "b", "c" }));
 			Mouse(im, "Down", 40, 5);
 			Mouse(im, "Move", 40, 35);
 			Mouse(im, "Up", 40, 35);
