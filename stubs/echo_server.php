@@ -24,8 +24,7 @@ while (true) {
 			continue;
 		}
 		$b = $bufs[(int)$s] . $data;
-		while (strlen($b) >= 4 && strlen($b) >= 4 + unpack('V', $b)[1]) {
-			$n = 4 + unpack('V', $b)[1];
+		while (strlen($b) >= 4 && strlen($b) >= ($n = 4 + unpack('V', $b)[1])) {
 			fwrite($s, substr($b, 0, $n));
 			$b = substr($b, $n);
 		}

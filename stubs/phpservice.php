@@ -20,16 +20,14 @@ try {
 	$db->setAttribute(PDO::ATTR_ERRMODE, PDO::ERRMODE_EXCEPTION);
 	$db->exec('create table if not exists logins (login text primary key, pass text)');
 
-	$find = $db->prepare('select count(*) from logins where login = ? and pass = ?');
-	$find->execute([post('l'), post('p')]);
-	$known = $find->fetchColumn() > 0;
-
 	if (post('reg') == '1') {
 		$ins = $db->prepare('insert or ignore into logins (login, pass) values (?, ?)');
 		$ins->execute([post('l'), post('pn')]);
 		exit($ins->rowCount() ? 'REGIST_OK~' : 'LOGIN_EXIST~');
 	}
-	if (!$known) {
+	$find = $db->prepare('select count(*) from logins where login = ? and pass = ?');
+	$find->execute([post('l'), post('p')]);
+	if ($find->fetchColumn() == 0) {
 		exit('NOT_LOGIN~');
 	}
 	if (post('reg') == '2') {
