@@ -22,11 +22,12 @@ namespace SelsaLin.Tests
 			return c;
 		}
 
-		ETcpClient Echo()
+		ETcpClient Echo(int maxPackSize = 1024 * 100)
 		{
 			int port = UI.FreePort();
 			echo = UI.Php(port, null, UI.Stubs("echo_server.php"), port.ToString());
 			var c = Client(port);
+			c.MaxPackSize = maxPackSize;
 			Assert.True(c.Connect());
 			return c;
 		}
@@ -68,11 +69,7 @@ namespace SelsaLin.Tests
 		[Fact]
 		public void FrameLongerThanMaxPackSizeIsDropped()
 		{
-			int port = UI.FreePort();
-			echo = UI.Php(port, null, UI.Stubs("echo_server.php"), port.ToString());
-			var c = Client(port);
-			c.MaxPackSize = 16;
-			Assert.True(c.Connect());
+			var c = Echo(16);
 			Assert.True(c.Send(Enumerable.Repeat((byte)0xFF, 40).ToArray()));
 			Assert.True(UI.Wait(() => c.GetLog().Any(l => l.Contains("слишком большая длина телеграммы в буфере 40"))));
 			UI.Sleep(200);
