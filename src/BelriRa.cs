@@ -598,6 +598,14 @@ namespace SelsaLin
         {
             client = new UdpClient();
         }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                client.Close();
+            }
+            base.Dispose(disposing);
+        }
         public int SendData(byte[] mas)
         {
             return SendData(mas, RemAddr, RemPort);

@@ -122,6 +122,8 @@ namespace SelsaLin
 			try
 			{
 				recvBuffer = new Byte[pPackSize];
+				// A partial frame left by the previous connection is not part of this one.
+				recvDataList.Clear();
 				client = new System.Net.Sockets.TcpClient();
 				client.Connect(pServerIP, pServerPort);
 				NetStream = client.GetStream();
@@ -134,8 +136,9 @@ namespace SelsaLin
 			catch (Exception ex)
 			{
 				Log.WriteLog("Подключение к серверу: Не удалось подключиться к серверу " + pServerIP + ":" + pServerPort.ToString() + ". " + ex);
-				// Resetting client lets Connect be retried and keeps IsConnect false after a
-				// failure.
+				// Closing and resetting client lets Connect be retried and keeps IsConnect false
+				// after a failure.
+				if (client != null) client.Close();
 				client = null;
 				return false;
 			}
@@ -150,8 +153,8 @@ namespace SelsaLin
 					if (client.Connected)
 					{
 						Log.WriteLog("Отключение от сервера: " + client.Client.RemoteEndPoint.ToString() + " Клиент: " + client.Client.LocalEndPoint.ToString());
-						client.Close();
 					}
+					client.Close();
 					client = null;
 				}
 			}
@@ -179,7 +182,7 @@ namespace SelsaLin
 				catch
 				{
 					Log.WriteLog("Прием данных: Сервер принудительно отключил клиента или произошла ошибка. Клиент отключен");
-					if (ctrl.InvokeRequired)
+					if (ctrl != null && ctrl.InvokeRequired)
 					{
 						ctrl.Invoke(new DisconnectDelegate(Disconnect));
 					}
@@ -194,7 +197,10 @@ namespace SelsaLin
 				if (i == 0)
 				{
 					Log.WriteLog("Прием данных: !!!приняты данные длиной 0");
-					ctrl.Invoke(new DisconnectDelegate(Disconnect));
+					if (ctrl != null && ctrl.InvokeRequired)
+						ctrl.Invoke(new DisconnectDelegate(Disconnect));
+					else
+						Disconnect();
 				}
 				else
 				{
@@ -227,12 +233,11 @@ namespace SelsaLin
 				{
 					return;
 				}
-				// Fewer than 4 bytes left is treated as an error and the whole remainder is
-				// dropped, so a length header split across two reads is lost.
+				// Fewer than 4 bytes left stay in the list, so a length header split across two
+				// reads is completed by the next one.
 				if (recvDataList.Count < 4)
 				{
 					Log.WriteLog("Ошибка разбора телеграммы: В буфере менее 4-х байт");
-					recvDataList.Clear();
 					return;
 				}
 				// длина сообщения
@@ -266,7 +271,7 @@ namespace SelsaLin
 							recvDataList.RemoveRange(0, tlen + 4);
 							Log.WriteLog("Прием телеграммы: принята телеграмма длиной " + tlen.ToString());
 							// обработка телеграммы
-							if (ctrl.InvokeRequired)
+							if (ctrl != null && ctrl.InvokeRequired)
 							{
 								ctrl.Invoke(new OnReciveEventDelegate(OnRecive), new object[] { b });
 							}

@@ -96,6 +96,8 @@ namespace SelsaLin
 		    }
 		    catch (Exception ex)
 		    {
+		    	// Not started, so LocalPort can be changed for another try.
+		    	this.bStart = false;
 		    	MessageBox.Show("Не удалось запустить UDP прослушиватель порта:\r\n"+ex.Message);
 		    	return false;
 		    }
@@ -139,6 +141,9 @@ namespace SelsaLin
 	        	{
 		          if (bStart)
 		          {
+			        	// The next receive is started before the error is shown, so one failed
+			        	// datagram does not end listening.
+			        	this.s.u.BeginReceive(new AsyncCallback(EndReceive), this.s);
 			        	MessageBox.Show("Ошибка приема данных:\r\n"+e.Message);
 		          }
 		        }

@@ -23,6 +23,11 @@ public class PHPService : System.ComponentModel.Component
 		{
 			components.Dispose();
 		}
+		// A container disposes through here; Dispose() below stops the send thread and the timer.
+		if (disposing)
+		{
+			Dispose();
+		}
 		base.Dispose(disposing);
 	}
 
@@ -424,6 +429,8 @@ public class PHPService : System.ComponentModel.Component
 		{
 			OnErrorResp(new ErrEventArgs(ErrorAnswer.ErrorProcessing, "Ошибка в коде: " + ex.Message + "\r\nТрассировка: " + ex.StackTrace));
 			dtTimeOut = DateTime.MaxValue;
+			// The answer is handled, so the next tick sends the next request instead of replaying it.
+			connRes = CommResult.None;
 			PostStrList.RemoveAt(0);
 		}
 		if (this.PostStrList.Count > 0)
@@ -481,7 +488,7 @@ public class PHPService : System.ComponentModel.Component
 		ConnectData Conn = (ConnectData)o;
 
 		HttpWebRequest myReq;
-		HttpWebResponse myResp;
+		HttpWebResponse myResp = null;
 		string url;
 		HttpRequestCachePolicy cachePolicy;
 		try
@@ -489,7 +496,7 @@ public class PHPService : System.ComponentModel.Component
 			url = Conn.url;
 			if (Conn.proxy)
 			{
-				url += "&up=" + proxyCnt.ToString();
+				url += (url.Contains("?") ? "&" : "?") + "up=" + proxyCnt.ToString();
 				proxyCnt++;
 			}
 			myReq = (HttpWebRequest)WebRequest.Create(url);
@@ -546,6 +553,11 @@ public class PHPService : System.ComponentModel.Component
 				this.connEx = e;
 				this.connRes = CommResult.Error;
 			}
+		}
+		finally
+		{
+			// A read that fails or is aborted still gives the connection back.
+			if (myResp != null) myResp.Close();
 		}
 	}
 
@@ -642,7 +654,7 @@ public class PHPService : System.ComponentModel.Component
 	{
 		for (int i = 0; i < StrL.Length; i++)
 		{
-			StrL[i] = StrL[i].ToUpper().Replace(@"\\",@"\");
+			StrL[i] = StrL[i].Replace(@"\\",@"\");
 		}
 	}
 

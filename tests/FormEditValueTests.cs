@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -20,11 +19,6 @@ namespace SelsaLin.Tests
 			Assert.True(UI.Wait(() => dlg.Visible));
 		}
 
-		static Form MessageBoxForm()
-		{
-			return Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != UI.Form && !(f is FormEditValue) && f.Visible);
-		}
-
 		/// <summary>
 		/// Types text and presses the key in the dialog's box; returns true if the dialog refused
 		/// it with a message box, which is then closed.
@@ -34,11 +28,11 @@ namespace SelsaLin.Tests
 			var txb = (TextBox)UI.Field(dlg, "txbValue");
 			if (text != null) UI.Do(() => txb.Text = text);
 			UI.Form.BeginInvoke((Action)(() => UI.Call(txb, "OnPreviewKeyDown", new PreviewKeyDownEventArgs(k))));
-			Assert.True(UI.Wait(() => result != null || MessageBoxForm() != null));
-			Form box = UI.Do(() => MessageBoxForm());
+			Assert.True(UI.Wait(() => result != null || UI.MessageBoxForm() != null));
+			Form box = UI.Do(() => UI.MessageBoxForm());
 			if (box == null) return false;
 			UI.Do(() => box.Close());
-			Assert.True(UI.Wait(() => MessageBoxForm() == null));
+			Assert.True(UI.Wait(() => UI.MessageBoxForm() == null));
 			Assert.True(UI.Do(() => dlg.Visible));
 			return true;
 		}

@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace SelsaLin.Tests
@@ -88,10 +90,81 @@ namespace SelsaLin.Tests
 		}
 
 		[Fact]
+		public void WithoutControlMainThreadSplitFramesArriveAndAResetDisconnects()
+		{
+			var server = new TcpListener(IPAddress.Loopback, 0);
+			server.Start();
+			var c = new ETcpClient { ServerPort = ((IPEndPoint)server.LocalEndpoint).Port };
+			c.Recive += (s, e) => { lock (frames) frames.Add(e.buf); };
+			c.DisconnectFromServer += s => disconnected = true;
+			Assert.True(c.Connect());
+			using (Socket peer = server.AcceptSocket())
+			{
+				// The first frame's length header comes in two reads.
+				peer.Send(new byte[] { 3, 0 });
+				Thread.Sleep(200);
+				peer.Send(new byte[] { 0, 0, 65, 66, 67, 1, 0, 0, 0, 68 });
+				Assert.True(UI.Wait(() => { lock (frames) return frames.Count == 2; }));
+				peer.LingerState = new LingerOption(true, 0);
+			}
+			server.Stop();
+			Assert.Equal(new byte[] { 65, 66, 67 }, frames[0]);
+			Assert.Equal(new byte[] { 68 }, frames[1]);
+			Assert.True(UI.Wait(() => disconnected));
+			Assert.False(c.IsConnect);
+		}
+
+		static int FreeUdpPort()
+		{
+			using (var u = new UdpClient(0)) return ((IPEndPoint)u.Client.LocalEndPoint).Port;
+		}
+
+		[Fact]
+		public void UdpStartOnABusyPortFailsAndAnotherPortCanBeTried()
+		{
+			using (var busy = new UdpClient { ExclusiveAddressUse = true })
+			{
+				busy.Client.Bind(new IPEndPoint(IPAddress.Any, 0));
+				var recv = new EUdpRecv { LocalPort = ((IPEndPoint)busy.Client.LocalEndPoint).Port, ControlMainThread = UI.Form };
+				bool? started = null;
+				UI.Form.BeginInvoke((Action)(() => started = recv.Start()));
+				Assert.True(UI.Wait(() => UI.MessageBoxForm() != null));
+				UI.Do(() => UI.MessageBoxForm().Close());
+				Assert.True(UI.Wait(() => started == false));
+				int port = FreeUdpPort();
+				recv.LocalPort = port;
+				Assert.Equal(port, recv.LocalPort);
+				Assert.True(UI.Do(() => recv.Start()));
+				UI.Do(() => recv.Stop());
+			}
+		}
+
+		[Fact]
+		public void UdpReceivingGoesOnAfterAFailedDatagram()
+		{
+			int port = FreeUdpPort();
+			var got = new List<byte[]>();
+			var recv = new EUdpRecv { LocalPort = port };
+			recv.Recive += (s, e) => got.Add(e.buf);
+			Assert.True(UI.Do(() => recv.Start()));
+			var send = new EUdpSend { RemotePort = port };
+			// Without ControlMainThread the datagram can't be handed on, which is shown as an error.
+			send.SendData(new byte[] { 1 });
+			Assert.True(UI.Wait(() => UI.MessageBoxForm() != null));
+			recv.ControlMainThread = UI.Form;
+			send.SendData(new byte[] { 2 });
+			Assert.True(UI.Wait(() => got.Count == 1));
+			Assert.Equal(new byte[] { 2 }, got[0]);
+			Form box = UI.Do(() => UI.MessageBoxForm());
+			box.Invoke((Action)box.Close);
+			Assert.True(UI.Wait(() => UI.MessageBoxForm() == null));
+			UI.Do(() => recv.Stop());
+		}
+
+		[Fact]
 		public void UdpDatagramsArriveOnTheFormThreadUntilStop()
 		{
-			int port;
-			using (var u = new UdpClient(0)) port = ((IPEndPoint)u.Client.LocalEndPoint).Port;
+			int port = FreeUdpPort();
 			var got = new List<EUdpRecv.RecvEventArgs>();
 			var recv = new EUdpRecv { LocalPort = port, ControlMainThread = UI.Form };
 			recv.Recive += (s, e) => { offThread |= UI.Form.InvokeRequired; got.Add(e); };

@@ -4,6 +4,10 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Xunit;
 using Sql = SelsaLin.PHPService.FreeSql;
 
@@ -109,6 +113,51 @@ namespace SelsaLin.Tests
 			string err;
 			var rows = Sql.ParseRequestString(Run(Sql.GetPostData("select count(*) as n from t", null, true)), out err);
 			Assert.Equal("1", rows.Single()["N"]);
+		}
+
+		[Fact]
+		public void AFailingHandlerNeitherReplaysTheAnswerNorDropsTheNextRequest()
+		{
+			LogIn();
+			bool thrown = false;
+			svc.ResponseData += (o, e) => { if (!thrown) { thrown = true; throw new Exception("handler"); } };
+			answers.Clear();
+			UI.Do(() =>
+			{
+				svc.RequestData(Sql.GetPostData("select 1 as one", null, true));
+				svc.RequestData(Sql.GetPostData("select 2 as two", null, true));
+			});
+			Assert.True(UI.Wait(() => answers.Count == 3, 10000));
+			UI.Sleep(500);
+			Assert.Equal(3, answers.Count);
+			Assert.Equal("one", ((List<string>)answers[0])[2]);
+			Assert.Equal(PHPService.ErrorAnswer.ErrorProcessing, Assert.IsType<PHPService.ErrEventArgs>(answers[1]).Answer);
+			Assert.Equal("two", ((List<string>)answers[2])[2]);
+		}
+
+		[Fact]
+		public void ProxyRequestGetsItsCounterAsAQuery()
+		{
+			var proxy = new TcpListener(IPAddress.Loopback, 0);
+			proxy.Start();
+			UI.Do(() => { svc.Url = "http://phpservice.test/"; svc.Proxy = true; svc.ProxyAddr = "127.0.0.1"; svc.ProxyPort = ((IPEndPoint)proxy.LocalEndpoint).Port; });
+			string line = null;
+			var serve = new Thread(() =>
+			{
+				using (var c = proxy.AcceptTcpClient())
+				{
+					var r = new StreamReader(c.GetStream());
+					line = r.ReadLine();
+					while (r.ReadLine() != "") { }
+					byte[] a = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 18\r\nConnection: close\r\n\r\nDONE~DONE~NOT_DATA");
+					c.GetStream().Write(a, 0, a.Length);
+				}
+			});
+			serve.Start();
+			Assert.Equal("NOT_DATA", Run("&sql=select+1")[2]);
+			serve.Join();
+			proxy.Stop();
+			Assert.Equal("POST http://phpservice.test/?up=0 HTTP/1.1", line);
 		}
 
 		[Fact]

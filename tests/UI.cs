@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -94,6 +95,12 @@ namespace SelsaLin.Tests
 				if (f != null) return f.GetValue(o);
 			}
 			throw new MissingFieldException(name);
+		}
+
+		/// <summary>A message box that is open on any thread.</summary>
+		public static Form MessageBoxForm()
+		{
+			return Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form && !(f is FormEditValue) && f.Visible);
 		}
 
 		public static int FreePort()
