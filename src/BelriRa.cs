@@ -120,6 +120,10 @@ namespace SelsaLin
                     return;
                 }
 
+                foreach (Font f in fnt)
+                {
+                    f.Dispose();
+                }
                 fnt[0] = new Font("Arial", value);
                 fnt[1] = new Font("Arial", value, FontStyle.Bold);
                 fnt[2] = new Font("Arial", value, FontStyle.Italic);
@@ -215,6 +219,14 @@ namespace SelsaLin
             tmr.Interval = 50;
             tmr.Enabled = true;
             tmr.Tick += new EventHandler(tmr_tick);
+        }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                tmr.Dispose();
+            }
+            base.Dispose(disposing);
         }
         #endregion
 

@@ -13,6 +13,7 @@ namespace SelsaLin
 		bool LastDownStatus = false;
 		Brush brFace;
 		Brush brFaceAct;
+		Brush brFaceOff;
 		Pen pnShadow1;
 		Pen pnShadow2;
 		Brush brLight1;
@@ -53,6 +54,8 @@ namespace SelsaLin
 				if ((!value || (value && pDownStand)))
 				{
 					pDown=value;
+					// The next click then releases a button pressed from code.
+					LastDownStatus=value;
 					DrawAll();
 				}
 			}
@@ -126,6 +129,7 @@ namespace SelsaLin
 				brText = Brushes.Navy;
 				pnBorderAct = new Pen(Color.FromArgb(235,207,245));
 				brFaceAct = new SolidBrush(Color.FromArgb(239,239,252));
+				brFaceOff = new SolidBrush(Color.FromArgb(230,230,230));
 			}
 			if (base.Enabled)
 			{
@@ -134,7 +138,7 @@ namespace SelsaLin
 			}
 			else
 			{
-				brFace = new SolidBrush(Color.FromArgb(230,230,230));
+				brFace = brFaceOff;
 				brText = Brushes.Silver;
 			}
 			Graphics gr = Graphics.FromHwnd(Handle);

@@ -174,6 +174,14 @@ namespace SelsaLin
 			tmr.Interval = 200;
 			tmr.Tick+=new EventHandler(timer1_Tick);			
 		}
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				tmr.Dispose();
+			}
+			base.Dispose(disposing);
+		}
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);
@@ -242,6 +250,7 @@ namespace SelsaLin
 			max.Translate((float)cX,(float)cY);
 			Point[] p2 = (Point[])p.Clone();
 			max.TransformPoints(p2);
+			max.Dispose();
 			return p2;
 		}
 		private void DrawAll()
@@ -350,10 +359,11 @@ namespace SelsaLin
 			max.RotateAt(ang,new Point(cX,cY));
 			max.Translate((float)cX,(float)cY);
 			gr.Transform = max;			
+			max.Dispose();
 		}
 		/// <summary>
 		/// Checks the point against the line's x at its y, or its y at its x, within diff pixels,
-		/// on whichever axis it lies inside the segment's span.
+		/// on each axis where it lies inside the segment's span.
 		/// </summary>
 		private bool PointInLine(Point p, int x1,int y1,int x2,int y2,int diff)
 		{
@@ -369,7 +379,7 @@ namespace SelsaLin
 			int iY = y1;
 			if(dY!=0) iY = (y2-y1) * (p.X- x1) / dY + y1;
 
-			return Math.Abs(p.X-iX)<=diff || Math.Abs(p.Y-iY)<=diff;
+			return (rY && Math.Abs(p.X-iX)<=diff) || (rX && Math.Abs(p.Y-iY)<=diff);
 		}
 		/// <summary>
 		/// Even-odd ray cast: every edge crossed to the right of p flips the result.

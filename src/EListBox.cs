@@ -364,7 +364,11 @@ public class EListBox : UserControl
     // DrawRectangle reaches y + stepY.
     Int32 h = this.Itm.Count * stepY + 1;
     im.Height = h;
+    // The previous bitmap and its Graphics, if any, are released once the new ones replace them.
+    if (this.gr != null) this.gr.Dispose();
+    Image old = im.Image;
     im.Image = new Bitmap(im.Width, h);
+    if (old != null) old.Dispose();
     this.gr = Graphics.FromImage(im.Image);
   }
 

@@ -82,9 +82,9 @@ namespace SelsaLin
                     int th = s4tag.Height;
                     if (x+tw > w)
                     { //放下个字符穿过了分割线，换行
-                        // The new line starts at the tag's height below the current line, not at
-                        // the line height.
-                        int y = sl[mind].y+th;
+                        // The new line starts at least one line height below the current line, and
+                        // lower by the extra height of a taller tag.
+                        int y = sl[mind].y + (th > h ? th : h);
                         sl.Add(new StringList(y, h));
                         mind++; int sh = th - h;
                         if (sh < 0) sh = 0;
@@ -127,7 +127,7 @@ namespace SelsaLin
                     }
                     if (zfW + x > w || bEnter)
                     {//放下个字符穿过了分割线，换行
-                        if (zf.Length > 0) sl[mind].strL.Add(new StrItem(x, zfW, zf, false, 0));
+                        if (zf.Length > 0) sl[mind].strL.Add(new StrItem(x, TextRenderer.MeasureText(zf, fnt).Width - 2 * spaceWidth, zf, false, 0));
                         zf = "";
                         int y = sl[mind].y + sl[mind].h;
                         sl.Add(new StringList(y, h));

@@ -14,13 +14,9 @@ namespace SelsaLin.Tests
 			return UI.Add(UI.Do(() => new EChatWindow { Width = 300, Height = 200, Text = text }));
 		}
 
-		/// <summary>
-		/// Disposes the window and its timer, which the window leaves running; the windows share
-		/// one clock, so a leftover timer would take the elapsed time from the next window.
-		/// </summary>
 		static void Close(EChatWindow w)
 		{
-			UI.Do(() => { ((Timer)UI.Field(w, "tmr")).Dispose(); w.Dispose(); });
+			UI.Do(() => w.Dispose());
 		}
 
 		static List<TextStlitter.StringList> Lines(EChatWindow w)
@@ -39,8 +35,12 @@ namespace SelsaLin.Tests
 			});
 			Image first = UI.Do(() => w.imL[0].ActBmp);
 			Assert.True(UI.Wait(() => w.imL[0].ActBmp != first, 3000));
-			Assert.Empty(UI.Errors);
 			Close(w);
+			// The window's timer stops with it, so the picture no longer advances.
+			first = UI.Do(() => w.imL[0].ActBmp);
+			UI.Sleep(300);
+			Assert.Same(first, UI.Do(() => w.imL[0].ActBmp));
+			Assert.Empty(UI.Errors);
 		}
 
 		[Fact]
@@ -103,6 +103,15 @@ namespace SelsaLin.Tests
 			Assert.All(sl, l => Assert.True(TextRenderer.MeasureText(l.strL.Single().s.TrimEnd(), font, Size.Empty, TextFormatFlags.NoPadding).Width <= 100));
 			Assert.Equal("next", sl.Last().strL.Single().s);
 			Assert.Equal(sl[sl.Count - 2].y + sl[sl.Count - 2].h, sl.Last().y);
+		}
+
+		[Fact]
+		public void TagLowerThanTheTextWrapsAWholeLineDown()
+		{
+			var sl = new List<TextStlitter.StringList>();
+			TextStlitter.SplText(sl, "ab<t>", 25, new Font("Arial", 10), s => new Size(20, 5));
+			Assert.Equal("<t>", sl[1].strL.Single().s);
+			Assert.Equal(sl[0].y + sl[0].h, sl[1].y);
 		}
 	}
 }

@@ -107,7 +107,10 @@ namespace SelsaLin.Tests
 		{
 			Control im;
 			var l = List(out im);
+			var im0 = UI.Do(() => ((PictureBox)im).Image);
 			UI.Do(() => { l.SelectedIndex = 1; l.InsertBefor(0, "z", false); });
+			// The bitmap of the shorter list is released.
+			Assert.Throws<ArgumentException>(() => im0.Width);
 			Assert.Equal("b", l.Itm[l.SelectedIndex].Str);
 			UI.Do(() => l.RemoveAt(0));
 			Assert.Equal("b", l.Itm[l.SelectedIndex].Str);

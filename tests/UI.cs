@@ -46,8 +46,15 @@ namespace SelsaLin.Tests
 			form = f;
 		}
 
-		public static T Do<T>(Func<T> f) { return (T)Form.Invoke(f); }
-		public static void Do(Action a) { Form.Invoke(a); }
+		/// <summary>Runs f on the form's thread; fails instead of waiting for a thread that died.</summary>
+		public static T Do<T>(Func<T> f)
+		{
+			if (!Form.InvokeRequired) return f();
+			IAsyncResult r = Form.BeginInvoke(f);
+			if (!r.AsyncWaitHandle.WaitOne(30000)) throw new TimeoutException("The form's thread does not answer");
+			return (T)Form.EndInvoke(r);
+		}
+		public static void Do(Action a) { Do(() => { a(); return 0; }); }
 
 		/// <summary>Puts the control alone on the form, shows it and lets it paint.</summary>
 		public static T Add<T>(T c) where T : Control
