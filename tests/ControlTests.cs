@@ -84,9 +84,10 @@ namespace SelsaLin.Tests
 		public void GridSetsColumnWidthsAndRowHeights()
 		{
 			var g = UI.Add(UI.Do(() => new EGrid1()));
-			UI.Do(() => { g.SetColWidth(1, 50); g.SetRowHeight(new[] { 10, 20, 30 }); });
-			Assert.Equal(new Rectangle(33, 33, 51, 31), g.lbl[1, 2].Bounds);
-			Assert.Equal(new Size(119, 69), g.Size);
+			// Read before X reports the first of the two resizes back, which would briefly undo the second.
+			var bounds = UI.Do(() => { g.SetColWidth(1, 50); g.SetRowHeight(new[] { 10, 20, 30 }); return new[] { g.lbl[1, 2].Bounds, g.Bounds }; });
+			Assert.Equal(new Rectangle(33, 33, 51, 31), bounds[0]);
+			Assert.Equal(new Size(119, 69), bounds[1].Size);
 			var w = new EGrid1.FldSize(3);
 			w[0] = w[1] = w[2] = 40;
 			UI.Do(() => g.ColWidth = w);
