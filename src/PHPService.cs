@@ -404,7 +404,8 @@ public class PHPService : System.ComponentModel.Component
 			}
 			if (connRes != CommResult.None)
 			{
-				if (connRes == CommResult.Error)
+				// A thread aborted on timeout has already been reported above.
+				if (connRes == CommResult.Error && !(connEx.GetBaseException() is ThreadAbortException))
 				{
 					OnErrorResp(new ErrEventArgs(ErrorAnswer.ErrorConnect, connEx.Message));
 				}
