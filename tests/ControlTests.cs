@@ -63,7 +63,8 @@ namespace SelsaLin.Tests
 			Assert.Equal(0, dark(28, 60, 80, 73) + dark(28, 75, 80, 88) + dark(74, 45, 94, 61));
 			UI.Do(() => c.Tick = true);
 			UI.Sleep(400);
-			Assert.InRange((DateTime.Now - UI.Do(() => c.Now)).TotalSeconds, 0, 1);
+			DateTime shown = UI.Do(() => c.Now);
+			Assert.InRange((DateTime.Now - shown).TotalSeconds, 0, 1);
 			UI.Do(() => c.Now = new DateTime(2000, 1, 1));
 			Assert.Equal(DateTime.Today, UI.Do(() => c.Today));
 			UI.Do(() => c.Tick = false);
