@@ -9,8 +9,6 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Security.Permissions;
 using System.Windows.Forms;
-using System.Net.Sockets;
-using System.Net;
 
 namespace SelsaLin
 {
@@ -567,74 +565,6 @@ namespace SelsaLin
             int dest = (int)(scrPos / PointScrOnPixel()) + 2;
             gr.FillRectangle(Brushes.SkyBlue, Width - scrW + 2, dest, w, w + 2);
             gr.FillRectangle(Brushes.LightCyan, Width - scrW + 2, dest, w - 1, w + 2 - 1);
-        }
-    }
-
-    public class EUdpSend : System.ComponentModel.Component
-    {
-        UdpClient client;
-        string RemAddr = "127.0.0.1";
-        int RemPort = 1234;
-        public string RemoteAddr
-        {
-            set
-            {
-                IPAddress ip = IPAddress.None;
-                // Only a string that parses as an IP address is stored; host names are ignored.
-                if (IPAddress.TryParse(value, out ip))
-                {
-                    RemAddr = value;
-                }
-            }
-            get
-            {
-                return RemAddr;
-            }
-        }
-        public int RemotePort
-        {
-            set
-            {
-                // Accepts 1 to 65534; any other value leaves the previous port unchanged.
-                if (value > 0 && value < 65535)
-                {
-                    RemPort = value;
-                }
-            }
-            get
-            {
-                return RemPort;
-            }
-        }
-        public EUdpSend()
-        {
-            client = new UdpClient();
-        }
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
-            {
-                client.Close();
-            }
-            base.Dispose(disposing);
-        }
-        public int SendData(byte[] mas)
-        {
-            return SendData(mas, RemAddr, RemPort);
-        }
-        /// <summary>
-        /// Returns the number of bytes sent, or -1 if the send throws an error.
-        /// </summary>
-        public int SendData(byte[] mas, string ip, int port)
-        {
-            try
-            {
-                return client.Send(mas, mas.Length, ip, port);
-            }
-            catch
-            {
-                return -1;
-            }
         }
     }
 }
