@@ -44,7 +44,7 @@ namespace SelsaLin
             this.MaximumSize = new System.Drawing.Size(9999, 20);
             this.Name = "ETextBoxOneRow";
             this.Size = new System.Drawing.Size(126, 20);
-            this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.ETextBox_MouseDown);
+            this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.ETextBoxOneRow_MouseDown);
             this.ResumeLayout(false);
             this.PerformLayout();
         }

@@ -45,7 +45,7 @@ namespace SelsaLin
             txb.BackColor = c;
         }
 
-        private void ETextBox_MouseDown(object sender, MouseEventArgs e)
+        private void ETextBoxOneRow_MouseDown(object sender, MouseEventArgs e)
         {
             txb.Enabled = true;
             txb.Focus();
