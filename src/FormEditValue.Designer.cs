@@ -16,7 +16,7 @@ namespace SelsaLin
         private void InitializeComponent()
         {
             this.txbValue = new System.Windows.Forms.TextBox();
-            this.label1 = new System.Windows.Forms.Label();
+            this.lblCaption = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
             // txbValue
@@ -28,21 +28,21 @@ namespace SelsaLin
             this.txbValue.TabIndex = 0;
             this.txbValue.PreviewKeyDown += new System.Windows.Forms.PreviewKeyDownEventHandler(this.txbValue_PreviewKeyDown);
             // 
-            // label1
+            // lblCaption
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(0, 0);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(53, 13);
-            this.label1.TabIndex = 1;
-            this.label1.Text = "lblCaption";
+            this.lblCaption.AutoSize = true;
+            this.lblCaption.Location = new System.Drawing.Point(0, 0);
+            this.lblCaption.Name = "lblCaption";
+            this.lblCaption.Size = new System.Drawing.Size(53, 13);
+            this.lblCaption.TabIndex = 1;
+            this.lblCaption.Text = "lblCaption";
             // 
             // FormEditValue
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(158, 49);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.lblCaption);
             this.Controls.Add(this.txbValue);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
             this.Name = "FormEditValue";
@@ -53,6 +53,6 @@ namespace SelsaLin
         }
 
         private System.Windows.Forms.TextBox txbValue;
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label lblCaption;
     }
 }

@@ -139,14 +139,14 @@ namespace SelsaLin
                 // bottom.
                 MinimumSize = new Size(txbValue.Width, txbValue.Height + 15);
                 MaximumSize = new Size(txbValue.Width, txbValue.Height + 15);
-                label1.Visible = true;
-                label1.Text = Caption;
+                lblCaption.Visible = true;
+                lblCaption.Text = Caption;
             }
             else
             {
                 MinimumSize = txbValue.Size;
                 MaximumSize = txbValue.Size;
-                label1.Visible = false;
+                lblCaption.Visible = false;
             }
             if (PosByCursor)
             {
