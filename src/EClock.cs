@@ -172,7 +172,7 @@ namespace SelsaLin
 			tmr.Enabled = false;
 			// Polled every 200 ms so the second hand moves without visible skips.
 			tmr.Interval = 200;
-			tmr.Tick+=new EventHandler(timer1_Tick);			
+			tmr.Tick+=new EventHandler(tmr_Tick);			
 		}
 		protected override void Dispose(bool disposing)
 		{
@@ -186,7 +186,7 @@ namespace SelsaLin
 		{
 			base.OnPaint(e);
 		}
-		private void timer1_Tick(object sender, EventArgs e)
+		private void tmr_Tick(object sender, EventArgs e)
 		{
 			dt = System.DateTime.Now;
 			CalcGrad();
@@ -200,12 +200,12 @@ namespace SelsaLin
 		{
 			double xMs = dt.TimeOfDay.TotalMilliseconds;
 			double xHours = xMs/1000/3600;
-			if (xHours >= (double)12)
+			if (xHours >= 12)
 			{
-				xHours -= (double)12;
+				xHours -= 12;
 			}
-			double xMins = (xMs-((double)dt.Hour)*1000*3600)/1000/60;
-			double xSecs = (xMs-((double)dt.Hour)*1000*3600-((double)dt.Minute)*1000*60)/1000;
+			double xMins = (xMs-dt.Hour*1000*3600)/1000/60;
+			double xSecs = (xMs-dt.Hour*1000*3600-dt.Minute*1000*60)/1000;
 			aH = (float)(30*xHours);
 			aM = (float)(6*xMins);
 			aS = (float)(6*xSecs);
@@ -245,12 +245,12 @@ namespace SelsaLin
 		/// </summary>
 		private Point[] TransformPoints(float ang,Point[] p)
 		{
-			Matrix max = new Matrix(1,0,0,1,0,0);
-			max.RotateAt(ang,new Point(cX,cY));
-			max.Translate((float)cX,(float)cY);
+			Matrix matrix = new Matrix(1,0,0,1,0,0);
+			matrix.RotateAt(ang,new Point(cX,cY));
+			matrix.Translate(cX,cY);
 			Point[] p2 = (Point[])p.Clone();
-			max.TransformPoints(p2);
-			max.Dispose();
+			matrix.TransformPoints(p2);
+			matrix.Dispose();
 			return p2;
 		}
 		private void DrawAll()
@@ -355,11 +355,11 @@ namespace SelsaLin
 		}
 		private void SetMatr(Graphics gr, float ang)
 		{
-			Matrix max = new Matrix(1,0,0,1,0,0);
-			max.RotateAt(ang,new Point(cX,cY));
-			max.Translate((float)cX,(float)cY);
-			gr.Transform = max;			
-			max.Dispose();
+			Matrix matrix = new Matrix(1,0,0,1,0,0);
+			matrix.RotateAt(ang,new Point(cX,cY));
+			matrix.Translate(cX,cY);
+			gr.Transform = matrix;			
+			matrix.Dispose();
 		}
 		/// <summary>
 		/// Checks the point against the line's x at its y, or its y at its x, within diff pixels,
