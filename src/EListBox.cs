@@ -329,10 +329,10 @@ public class EListBox : UserControl
           gr.DrawLine(Pens.Blue, 4, y + 6, stepY / 3, y + stepY - 5);
           gr.DrawLine(Pens.Blue, stepY / 3, y + stepY - 5, stepY - 5, y + 4);
         }
-        gr.DrawString(this.Itm[yi].Str, this.Itm[yi].Font, this.Itm[yi].brText, (Single)stepY, (Single)(y + dy));
+        gr.DrawString(this.Itm[yi].Str, this.Itm[yi].Font, this.Itm[yi].brText, stepY, y + dy);
       }
       else
-        gr.DrawString(this.Itm[yi].Str, this.Itm[yi].Font, this.Itm[yi].brText, 0, (Single)(y + dy));
+        gr.DrawString(this.Itm[yi].Str, this.Itm[yi].Font, this.Itm[yi].brText, 0, y + dy);
     }
     Int32 yrem;
     if (this.bMoveItem)
@@ -344,12 +344,12 @@ public class EListBox : UserControl
       if (this.checkMode)
       {
         gr.FillRectangle(this.brMove, stepY, yrem, im.Width, stepY);
-        gr.DrawString(this.DownItm.Str, this.DownItm.Font, this.DownItm.brText, (Single)stepY, (Single)(yrem + dy));
+        gr.DrawString(this.DownItm.Str, this.DownItm.Font, this.DownItm.brText, stepY, yrem + dy);
       }
       else
       {
         gr.FillRectangle(this.brMove, 0, yrem, im.Width, stepY);
-        gr.DrawString(this.DownItm.Str, this.DownItm.Font, this.DownItm.brText, 0, (Single)(yrem + dy));
+        gr.DrawString(this.DownItm.Str, this.DownItm.Font, this.DownItm.brText, 0, yrem + dy);
       }
     }
     im.Refresh();
