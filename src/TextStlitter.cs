@@ -24,7 +24,7 @@ namespace SelsaLin
             public StringList(int Y, int H) { y = Y; h = H; }
         }
 
-        public delegate System.Drawing.Size DelegateGetTagSize(string tag);
+        public delegate Size DelegateGetTagSize(string tag);
         public static void SplText(List<StringList> sl, string s, int Width, Font fnt, DelegateGetTagSize GetTagSize)
         {
             Size sz = TextRenderer.MeasureText(" ", fnt);
@@ -32,21 +32,21 @@ namespace SelsaLin
             // padding is subtracted from every measured width.
             int spaceWidth = sz.Width / 3;
             int h = sz.Height;
-            Size s4tag = new Size(-1, -1);
+            Size tagSize = new Size(-1, -1);
             int w = Width;
-            string zf = "";
+            string pending = "";
             int x = 0;
             // Appends to any existing lines, continuing on the last line after its last piece, so
             // several calls can lay out one run of mixed text.
             if (sl.Count == 0) sl.Add(new StringList(0, h));
-            int mind = sl.Count - 1;
+            int line = sl.Count - 1;
             bool bEnter = false;
-            if (sl[mind].strL.Count > 0)
+            if (sl[line].strL.Count > 0)
             {
-                StrItem si = sl[mind].strL[sl[mind].strL.Count - 1];
+                StrItem si = sl[line].strL[sl[line].strL.Count - 1];
                 x = si.x + si.w;
             }
-            int zfW = 0;
+            int pendingW = 0;
             for (int i = 0; i < s.Length; i++)
             {
                 bool bTag = false;
@@ -60,8 +60,8 @@ namespace SelsaLin
                         if (s[j] == '>')
                         {
                             tag = s.Substring(i, j-i+1);
-                            s4tag = GetTagSize(tag);
-                            if (s4tag.Width == -1) break;
+                            tagSize = GetTagSize(tag);
+                            if (tagSize.Width == -1) break;
                             bTag = true;
                             break;
                         }
@@ -71,41 +71,41 @@ namespace SelsaLin
                 {
                     // Pending text is flushed first so the tag gets its own piece positioned after
                     // it.
-                    if (zf.Length > 0)
+                    if (pending.Length > 0)
                     {
-                        sz = TextRenderer.MeasureText(zf, fnt);
-                        zfW = sz.Width - spaceWidth*2;
-                        sl[mind].strL.Add(new StrItem(x, zfW, zf, false, 0));
-                        zf = ""; x += zfW; zfW = 0;
+                        sz = TextRenderer.MeasureText(pending, fnt);
+                        pendingW = sz.Width - spaceWidth*2;
+                        sl[line].strL.Add(new StrItem(x, pendingW, pending, false, 0));
+                        pending = ""; x += pendingW; pendingW = 0;
                     }
-                    int tw = s4tag.Width;
-                    int th = s4tag.Height;
+                    int tw = tagSize.Width;
+                    int th = tagSize.Height;
                     if (x+tw > w)
                     { //放下个字符穿过了分割线，换行
                         // The new line starts at least one line height below the current line, and
                         // lower by the extra height of a taller tag.
-                        int y = sl[mind].y + (th > h ? th : h);
+                        int y = sl[line].y + (th > h ? th : h);
                         sl.Add(new StringList(y, h));
-                        mind++; int sh = th - h;
+                        line++; int sh = th - h;
                         if (sh < 0) sh = 0;
-                        if (sl[mind].shH < sh) sl[mind].shH = sh;
-                        x = 0; zfW = 0;
-                        sl[mind].strL.Add(new StrItem(x, tw, tag, true, sh)); x += tw;
+                        if (sl[line].shH < sh) sl[line].shH = sh;
+                        x = 0; pendingW = 0;
+                        sl[line].strL.Add(new StrItem(x, tw, tag, true, sh)); x += tw;
                     }
                     else
                     {
                         int sh = th - h;
                         if (sh < 0) sh = 0;
-                        if (sl[mind].shH < sh)
+                        if (sl[line].shH < sh)
                         {
                             // A taller tag pushes the whole line down by the extra height so its
                             // top stays on the line.
-                            int deltaH = sh - sl[mind].shH;
-                            sl[mind].shH += deltaH;
-                            sl[mind].y += deltaH;
+                            int deltaH = sh - sl[line].shH;
+                            sl[line].shH += deltaH;
+                            sl[line].y += deltaH;
                         }
-                        sl[mind].strL.Add(new StrItem(x, tw, tag, true, sh)); x += tw;
-                        zfW = 0;
+                        sl[line].strL.Add(new StrItem(x, tw, tag, true, sh)); x += tw;
+                        pendingW = 0;
                     }
                     i += tag.Length-1;
                 }
@@ -122,31 +122,31 @@ namespace SelsaLin
                     {
                         // The whole pending run is re-measured with the next char, so kerning
                         // between chars is included.
-                        sz = TextRenderer.MeasureText(zf + s[i], fnt);
-                        zfW = sz.Width - 2*spaceWidth;
+                        sz = TextRenderer.MeasureText(pending + s[i], fnt);
+                        pendingW = sz.Width - 2*spaceWidth;
                     }
-                    if (zfW + x > w || bEnter)
+                    if (pendingW + x > w || bEnter)
                     {//放下个字符穿过了分割线，换行
-                        if (zf.Length > 0) sl[mind].strL.Add(new StrItem(x, TextRenderer.MeasureText(zf, fnt).Width - 2 * spaceWidth, zf, false, 0));
-                        zf = "";
-                        int y = sl[mind].y + sl[mind].h;
+                        if (pending.Length > 0) sl[line].strL.Add(new StrItem(x, TextRenderer.MeasureText(pending, fnt).Width - 2 * spaceWidth, pending, false, 0));
+                        pending = "";
+                        int y = sl[line].y + sl[line].h;
                         sl.Add(new StringList(y, h));
-                        mind++; x = 0; zfW = 0;
+                        line++; x = 0; pendingW = 0;
                         // Skips the '\r' so the '\n' is the char handled below and then discarded.
                         if (bEnter) i++;
                     }
                     if (s[i] != '\n')
                     {
-                        zf += s[i];
+                        pending += s[i];
                     }
                 }
             }
-            if (zf.Length > 0) {
-                zfW = TextRenderer.MeasureText(zf, fnt).Width - 2 * spaceWidth;
-                sl[mind].strL.Add(new StrItem(x, zfW, zf, false, 0));
+            if (pending.Length > 0) {
+                pendingW = TextRenderer.MeasureText(pending, fnt).Width - 2 * spaceWidth;
+                sl[line].strL.Add(new StrItem(x, pendingW, pending, false, 0));
             }
             // A trailing empty line is removed unless the text ended with a line break.
-            if (sl[mind].strL.Count == 0 && bEnter==false) sl.RemoveAt(mind);
+            if (sl[line].strL.Count == 0 && bEnter==false) sl.RemoveAt(line);
         }//SplText()
 
     }//class TextStlitter
