@@ -47,12 +47,12 @@ namespace SelsaLin
             }
 
             //Вычисление истекшего времени в секундах
-            double now = ((double)(lPresentTime - lLastElapsedTime) / (double)lTicksPerSec);
+            double elapsed = (double)(lPresentTime - lLastElapsedTime) / lTicksPerSec;
             // The interval is measured from this point, so every caller shares and resets one
             // clock.
             lLastElapsedTime = lPresentTime;
 
-            return (float)now;
+            return (float)elapsed;
         }
     }
 }
@@ -451,7 +451,7 @@ namespace SelsaLin
             Bitmap bmp = new Bitmap(Width, Height);
             Graphics grb = Graphics.FromImage(bmp);
             grb.Clear(BackColor);
-            grb.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
+            grb.TextRenderingHint = TextRenderingHint.AntiAlias;
             Color clr = Color.Black;
             // Colour and style carry over from one tag to all later fragments, across line breaks,
             // until another tag changes them.
@@ -528,9 +528,7 @@ namespace SelsaLin
         /// </summary>
         private void ResetScroll()
         {
-            // This initial value is never read; it is overwritten when lines exist and unused when
-            // the list is empty.
-            int max = 5;
+            int max;
             if (sl.Count == 0)
             {
                 scrMax = 0;
