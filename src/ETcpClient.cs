@@ -10,7 +10,7 @@ using System.Windows.Forms;
 namespace SelsaLin
 {
 	[ToolboxBitmap(typeof(ETcpClient), "TcpClient.bmp")]
-	[DefaultEvent("OnRecive")]
+	[DefaultEvent("Recive")]
 	public class ETcpClient : Component
 	{
 		public class RecvEventArgs : EventArgs
@@ -243,7 +243,7 @@ namespace SelsaLin
 				// длина сообщения
 				using (MemoryStream ms = new MemoryStream(recvDataList.ToArray()))
 				{
-					using (BinaryReader br = new System.IO.BinaryReader(ms))
+					using (BinaryReader br = new BinaryReader(ms))
 					{
 						// длина
 						int tlen = br.ReadInt32();
