@@ -200,7 +200,7 @@ namespace SelsaLin
                 if (!TakeRegister && (Tp == ValueTp.String || Tp == ValueTp.StringNotEmpty)) sVal = sVal.ToUpper();
                 if (ExVal != null)
                 {
-                    bool bOk1 = false;
+                    bool bForbidden = false;
                     for (int i = 0; i < ExVal.Length; i++)
                     {
                         if (Tp == ValueTp.String || Tp == ValueTp.StringNotEmpty)
@@ -209,22 +209,22 @@ namespace SelsaLin
                             // int or boxed double), or the cast throws.
                             string exv = (string)ExVal[i];
                             if (!TakeRegister) exv = exv.ToUpper(); 
-                            if (exv == sVal) { bOk1 = true; break; }
+                            if (exv == sVal) { bForbidden = true; break; }
                         }
                         if (Tp == ValueTp.Int)
                         {
                             int exv = (int)ExVal[i];
-                            if (exv == valInt) { bOk1 = true; break; }
+                            if (exv == valInt) { bForbidden = true; break; }
                         }
                         if (Tp == ValueTp.Float) 
                         {
                             double exv = (double)ExVal[i];
                             // Exact equality: a forbidden double matches only if it is bit-for-bit
                             // equal.
-                            if (exv == valDouble) { bOk1 = true; break; }
+                            if (exv == valDouble) { bForbidden = true; break; }
                         }
                     }
-                    if (bOk1) { MessageBox.Show(ExMess); return; }
+                    if (bForbidden) { MessageBox.Show(ExMess); return; }
                 }
 
                 bOk = true;
