@@ -540,7 +540,6 @@ public class PHPService : System.ComponentModel.Component
 			myResp = (HttpWebResponse)myReq.GetResponse();
 			StreamReader sr = new StreamReader(myResp.GetResponseStream(), System.Text.Encoding.UTF8);
 			string res = sr.ReadToEnd();
-			myResp.Close();
 			lock (locker)
 			{
 				this.answer = res;
